@@ -127,8 +127,7 @@ namespace AgnosticPaymentListener
                     var shortcutFileName = Path.GetFileNameWithoutExtension(Listener.Configuration.ExeProgram) + ".lnk";
                     var shortcutFile = Path.Combine(commonStartupFolder, shortcutFileName);
 
-                    Type t = Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"));
-                    var shell = (WshShell)Activator.CreateInstance(t) as WshShell;
+                    var shell = new WshShell();
                     var runtimeShortcut = shell.CreateShortcut(shortcutFile) as IWshShortcut;
                     runtimeShortcut.TargetPath = Path.Combine(targetIniFolder, Listener.Configuration.ExeProgram);
                     runtimeShortcut.Arguments = "run";

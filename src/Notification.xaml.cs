@@ -191,7 +191,7 @@ namespace AgnosticPaymentListener
 
                 Directory.GetFiles(startupFolder, "*.lnk").ToList().ForEach(file =>
                 {
-                    var shortcut = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"))) as IWshRuntimeLibrary.WshShell;
+                    var shortcut = new IWshRuntimeLibrary.WshShell();
                     var shortCut = shortcut.CreateShortcut(file) as IWshRuntimeLibrary.IWshShortcut;
                     if ((shortCut != null) && (shortCut.TargetPath == Path.Combine(Listener.Configuration.ExeFolder, Listener.Configuration.ExeProgram)))
                     {
