@@ -29,6 +29,6 @@ namespace mshtml
 
         string innerText { get; }
 
-        object getAttribute(string strAttributeName, int lFlags = 0);
+        object getAttribute(string strAttributeName);
     }
 }
