@@ -14,11 +14,7 @@ namespace AgnosticPaymentListener.Tests
             File.WriteAllText(IniFile, "[Logging]\nEnabled=true\n\n[Configuration]\nTitle=Front Desk\nPort=8123\nheight=640\nWidth=480\n");
 
             var config = new Config(1);
-            Assert.Equal("Front Desk", config.Title);
-            Assert.Equal(8123, config.Port);
-            Assert.Equal(640, config.Height);
-            Assert.Equal(480, config.Width);
-            Assert.True(config.Log.IsEnabled);
+            AssertConfig(config, "Front Desk", 8123, 640, 480, true);
 
             config.Title = "Back Office";
             config.Port = 9001;
@@ -28,11 +24,7 @@ namespace AgnosticPaymentListener.Tests
             config.Save();
 
             var saved = new Config(2);
-            Assert.Equal("Back Office", saved.Title);
-            Assert.Equal(9001, saved.Port);
-            Assert.Equal(300, saved.Height);
-            Assert.Equal(200, saved.Width);
-            Assert.False(saved.Log.IsEnabled);
+            AssertConfig(saved, "Back Office", 9001, 300, 200, false);
         }
 
         [Fact]
@@ -41,11 +33,16 @@ namespace AgnosticPaymentListener.Tests
             File.Delete(IniFile);
 
             var config = new Config(3);
-            Assert.Equal("Agnostic Payment Listener", config.Title);
-            Assert.Equal(80, config.Port);
-            Assert.Equal(700, config.Height);
-            Assert.Equal(500, config.Width);
-            Assert.False(config.Log.IsEnabled);
+            AssertConfig(config, "Agnostic Payment Listener", 80, 700, 500, false);
+        }
+
+        private static void AssertConfig(Config config, string title, int port, double height, double width, bool logging)
+        {
+            Assert.Equal(title, config.Title);
+            Assert.Equal(port, config.Port);
+            Assert.Equal(height, config.Height);
+            Assert.Equal(width, config.Width);
+            Assert.Equal(logging, config.Log.IsEnabled);
         }
     }
 }
