@@ -25,23 +25,23 @@ namespace AgnosticPaymentListener
             try
             {
                 var paramList = new List<string>();
-                if (!string.IsNullOrWhiteSpace(ForeignKey)) { paramList.Add("foreignKey=" + ForeignKey); }
-                if (!string.IsNullOrWhiteSpace(DesktopPayment)) { paramList.Add("desktopPayment=" + DesktopPayment); }
-                if (!string.IsNullOrWhiteSpace(SPSSystem)) { paramList.Add("spsSystem=" + SPSSystem); }
-                if (!string.IsNullOrWhiteSpace(PaymentMethodCategory)) { paramList.Add("paymentMethodCategory=" + PaymentMethodCategory); }
-                if (!string.IsNullOrWhiteSpace(Amount)) { paramList.Add("header.Amount=" + Amount); }
-                if (!string.IsNullOrWhiteSpace(PaymentTypeCode)) { paramList.Add("header.paymentTypeCode=" + PaymentTypeCode); }
+                if (!string.IsNullOrWhiteSpace(ForeignKey)) { paramList.Add("foreignKey=" + Uri.EscapeDataString(ForeignKey)); }
+                if (!string.IsNullOrWhiteSpace(DesktopPayment)) { paramList.Add("desktopPayment=" + Uri.EscapeDataString(DesktopPayment)); }
+                if (!string.IsNullOrWhiteSpace(SPSSystem)) { paramList.Add("spsSystem=" + Uri.EscapeDataString(SPSSystem)); }
+                if (!string.IsNullOrWhiteSpace(PaymentMethodCategory)) { paramList.Add("paymentMethodCategory=" + Uri.EscapeDataString(PaymentMethodCategory)); }
+                if (!string.IsNullOrWhiteSpace(Amount)) { paramList.Add("header.Amount=" + Uri.EscapeDataString(Amount)); }
+                if (!string.IsNullOrWhiteSpace(PaymentTypeCode)) { paramList.Add("header.paymentTypeCode=" + Uri.EscapeDataString(PaymentTypeCode)); }
 
-                if (!string.IsNullOrWhiteSpace(Operator)) { paramList.Add("batchUser=" + Operator); }
-                if (!string.IsNullOrWhiteSpace(Date)) { paramList.Add("batchDate=" + Date); }
-                if (!string.IsNullOrWhiteSpace(Nbr)) { paramList.Add("batchNumber=" + Nbr); }
-                if (!string.IsNullOrWhiteSpace(Receipt)) { paramList.Add("receiptNumber=" + Receipt); }
-                if (!string.IsNullOrWhiteSpace(Sequence)) { paramList.Add("tenderSequence=" + Sequence); }
-                if (!string.IsNullOrWhiteSpace(AdditionValue1)) { paramList.Add("additionValue1=" + AdditionValue1); }
-                if (!string.IsNullOrWhiteSpace(AdditionValue2)) { paramList.Add("additionValue2=" + AdditionValue2); }
-                if (!string.IsNullOrWhiteSpace(AdditionValue3)) { paramList.Add("additionValue3=" + AdditionValue3); }
-                if (!string.IsNullOrWhiteSpace(AdditionValue4)) { paramList.Add("additionValue4=" + AdditionValue4); }
-                if (!string.IsNullOrWhiteSpace(AdditionValue5)) { paramList.Add("additionValue5=" + AdditionValue5); }
+                if (!string.IsNullOrWhiteSpace(Operator)) { paramList.Add("batchUser=" + Uri.EscapeDataString(Operator)); }
+                if (!string.IsNullOrWhiteSpace(Date)) { paramList.Add("batchDate=" + Uri.EscapeDataString(Date)); }
+                if (!string.IsNullOrWhiteSpace(Nbr)) { paramList.Add("batchNumber=" + Uri.EscapeDataString(Nbr)); }
+                if (!string.IsNullOrWhiteSpace(Receipt)) { paramList.Add("receiptNumber=" + Uri.EscapeDataString(Receipt)); }
+                if (!string.IsNullOrWhiteSpace(Sequence)) { paramList.Add("tenderSequence=" + Uri.EscapeDataString(Sequence)); }
+                if (!string.IsNullOrWhiteSpace(AdditionValue1)) { paramList.Add("additionValue1=" + Uri.EscapeDataString(AdditionValue1)); }
+                if (!string.IsNullOrWhiteSpace(AdditionValue2)) { paramList.Add("additionValue2=" + Uri.EscapeDataString(AdditionValue2)); }
+                if (!string.IsNullOrWhiteSpace(AdditionValue3)) { paramList.Add("additionValue3=" + Uri.EscapeDataString(AdditionValue3)); }
+                if (!string.IsNullOrWhiteSpace(AdditionValue4)) { paramList.Add("additionValue4=" + Uri.EscapeDataString(AdditionValue4)); }
+                if (!string.IsNullOrWhiteSpace(AdditionValue5)) { paramList.Add("additionValue5=" + Uri.EscapeDataString(AdditionValue5)); }
 
                 StringBuilder urlpath = new StringBuilder(VendorUrl);
                 for (int i = 0; i < paramList.Count; i++)

@@ -7,7 +7,7 @@ namespace AgnosticPaymentListener.Tests
     public class PaymentRequestTests
     {
         [Fact]
-        public void TryGetUriAddsTheFilledMembersInOrder()
+        public void TryGetUriAddsTheFilledMembersInOrderEscaped()
         {
             var request = new PaymentRequest()
             {
@@ -15,14 +15,14 @@ namespace AgnosticPaymentListener.Tests
                 AutoCloseAcceptedWindowTime = "5",
                 ForeignKey = "abc",
                 Amount = "12.34",
-                Operator = "clerk",
+                Operator = "a&b=c#d%e",
                 Sequence = "",
                 AdditionValue5 = "z"
             };
 
             Uri uri;
             Assert.True(request.TryGetUri(out uri));
-            Assert.Equal("https://vendor.example/pay?foreignKey=abc&header.Amount=12.34&batchUser=clerk&additionValue5=z", uri.ToString());
+            Assert.Equal("https://vendor.example/pay?foreignKey=abc&header.Amount=12.34&batchUser=a%26b%3Dc%23d%25e&additionValue5=z", uri.AbsoluteUri);
         }
 
         [Fact]
