@@ -43,7 +43,10 @@ namespace AgnosticPaymentListener
                 returnData.SetStatus(StatusType.ProcessStarting);
                 
                 // Add to the collection of requests
-                Requests.Add(returnData);
+                lock (Requests)
+                {
+                    Requests.Add(returnData);
+                }
 
                 // Process (in a thread) the request
                 Form.ShowForm(request, returnData);
@@ -76,7 +79,10 @@ namespace AgnosticPaymentListener
                 if (!String.IsNullOrWhiteSpace(ForeignKey))
                 {
                     // Attempt to find the ForeignKey in the list
-                    response = Requests.LastOrDefault(i => String.Equals(i.ForeignKey, ForeignKey, StringComparison.InvariantCulture));
+                    lock (Requests)
+                    {
+                        response = Requests.LastOrDefault(i => String.Equals(i.ForeignKey, ForeignKey, StringComparison.InvariantCulture));
+                    }
                 }
                 if (response == null)
                 {
