@@ -65,7 +65,7 @@ namespace AgnosticPaymentListener
         /// <summary>
         /// The maximum allowed port number.
         /// </summary>
-        private int MaxPortNumber = 999999;
+        private int MaxPortNumber = 65535;
 
 
         /// <summary>
