@@ -204,7 +204,7 @@ namespace AgnosticPaymentListener
 
                 // Deleting to the last
                 var cmd = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "cmd.exe");
-                var arguments = "/c \"rd /s /q \"" + Listener.Configuration.ExeFolder + "\"\"";
+                var arguments = "/c \"timeout /t 5 /nobreak > nul & rd /s /q \"" + Listener.Configuration.ExeFolder + "\"\"";
                 Process.Start(new ProcessStartInfo(cmd, arguments)
                  {
                      WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)
