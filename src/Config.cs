@@ -105,15 +105,15 @@ namespace AgnosticPaymentListener
                 }
 
                 value = parser.GetSetting("Configuration", "height");
-                int height = 0;
-                if (int.TryParse(value, out height))
+                double height = 0;
+                if (double.TryParse(value, out height))
                 {
                     Height = height;
                 }
 
                 value = parser.GetSetting("Configuration", "width");
-                int width = 0;
-                if (int.TryParse(value, out width))
+                double width = 0;
+                if (double.TryParse(value, out width))
                 {
                     Width = width;
                 }
@@ -212,6 +212,7 @@ namespace AgnosticPaymentListener
                         PaymentRequestResponse response = channel.Process(request);
                         channel.GetResults(response.ForeignKey);
                     }
+                    web_httpChannel.Close();
                 }
                 catch (Exception)
                 {

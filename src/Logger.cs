@@ -32,7 +32,7 @@ namespace AgnosticPaymentListener
 
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                Directory.GetFiles(folder, logFilePrefix, SearchOption.AllDirectories).ToList().ForEach(logFile =>
+                Directory.GetFiles(folder, logFilePrefix, SearchOption.TopDirectoryOnly).ToList().ForEach(logFile =>
                 {
                     try
                     {
@@ -70,7 +70,7 @@ namespace AgnosticPaymentListener
                     foreignKey += "\t";
                 }
 
-                var output = String.Format("{0}\t\t{1}{2}{3}", DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss.fff"), foreignKey, message, Environment.NewLine);
+                var output = String.Format("{0}\t\t{1}{2}{3}", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff"), foreignKey, message, Environment.NewLine);
 
                 MakeLogFile();
                 lock (LogFile)

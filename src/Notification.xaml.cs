@@ -34,6 +34,8 @@ namespace AgnosticPaymentListener
             }
             catch (Exception)
             {
+                Service.Abort();
+                Service = null;
             }
             Listener.Configuration.Log.Write(null, "Finished CloseListenerService");
 
@@ -89,6 +91,7 @@ namespace AgnosticPaymentListener
                     Environment.Exit(1);
                 }
             }
+            process.Dispose();
 
             // Setup data to allow big requests/responses
             Service = new ServiceHost(typeof(AgnosticPaymentListenerService), new Uri(ServiceUrl));
