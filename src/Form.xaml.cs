@@ -67,7 +67,7 @@ namespace AgnosticPaymentListener
             Height = Listener.Configuration.Height;
             Width = Listener.Configuration.Width;
 
-            BrowserPage.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(OnBroswerLoaded);
+            BrowserPage.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(OnBrowserLoaded);
 
             Uri uri = null;
             if (Request.TryGetUri(out uri))
@@ -76,7 +76,7 @@ namespace AgnosticPaymentListener
             }
         }
 
-        private void OnBroswerLoaded(object sender, NavigationEventArgs e)
+        private void OnBrowserLoaded(object sender, NavigationEventArgs e)
         {
             Listener.Configuration.Log.Write(Request.ForeignKey, "Page loaded --> {0}", e.Uri);
             var document = BrowserPage.Document as IHTMLDocument3;

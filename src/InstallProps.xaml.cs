@@ -106,21 +106,21 @@ namespace AgnosticPaymentListener
                 if (IsValidPortNumber)
                 {
                     var programFilesDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                    var targetIniFolder = Path.Combine(programFilesDirectory, "ZenlaVel Public Sector", "Agnostic Payment Listener");
-                    if (!Directory.Exists(targetIniFolder))
+                    var targetFolder = Path.Combine(programFilesDirectory, "ZenlaVel Public Sector", "Agnostic Payment Listener");
+                    if (!Directory.Exists(targetFolder))
                     {
-                        Directory.CreateDirectory(targetIniFolder);
+                        Directory.CreateDirectory(targetFolder);
                         Thread.Sleep(500);
-                        DirectorySecurity fileSecurity = Directory.GetAccessControl(targetIniFolder);
-                        fileSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.CreateFiles, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
-                        Directory.SetAccessControl(targetIniFolder, fileSecurity);
+                        DirectorySecurity folderSecurity = Directory.GetAccessControl(targetFolder);
+                        folderSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.CreateFiles, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
+                        Directory.SetAccessControl(targetFolder, folderSecurity);
                     }
 
-                    string sourceIniFile = Path.Combine(Listener.Configuration.ExeFolder, Listener.Configuration.ExeProgram);
-                    string targetIniFile = Path.Combine(targetIniFolder, Listener.Configuration.ExeProgram);
-                    if (sourceIniFile != targetIniFile)
+                    string sourceExeFile = Path.Combine(Listener.Configuration.ExeFolder, Listener.Configuration.ExeProgram);
+                    string targetExeFile = Path.Combine(targetFolder, Listener.Configuration.ExeProgram);
+                    if (sourceExeFile != targetExeFile)
                     {
-                        System.IO.File.Copy(sourceIniFile, targetIniFile, true);
+                        System.IO.File.Copy(sourceExeFile, targetExeFile, true);
                     }
 
                     var commonStartupFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup);
@@ -129,12 +129,12 @@ namespace AgnosticPaymentListener
 
                     var shell = new WshShell();
                     var runtimeShortcut = shell.CreateShortcut(shortcutFile) as IWshShortcut;
-                    runtimeShortcut.TargetPath = Path.Combine(targetIniFolder, Listener.Configuration.ExeProgram);
+                    runtimeShortcut.TargetPath = Path.Combine(targetFolder, Listener.Configuration.ExeProgram);
                     runtimeShortcut.Arguments = "run";
-                    runtimeShortcut.WorkingDirectory = targetIniFolder;
+                    runtimeShortcut.WorkingDirectory = targetFolder;
                     runtimeShortcut.Save();
 
-                    Listener.Configuration.ExeFolder = targetIniFolder;
+                    Listener.Configuration.ExeFolder = targetFolder;
                     Listener.Configuration.Port = portnumber;
                     Listener.Configuration.Save();
 

@@ -12,12 +12,12 @@ namespace AgnosticPaymentListener
     /// </summary>
     public partial class Listener : Application
     {
-        private static Config _settings;
+        private static Config _configuration;
         public  static Config Configuration
         {
             get
             {
-                return _settings;
+                return _configuration;
             }
         }
 
@@ -37,7 +37,7 @@ namespace AgnosticPaymentListener
 
             base.OnStartup(e);
             var startServices = Environment.GetCommandLineArgs().Any(i => i.ToLower() == "run");
-            _settings = new Config(currentProcess.Id, startServices);
+            _configuration = new Config(currentProcess.Id, startServices);
 
             if (!startServices)
             {

@@ -27,12 +27,12 @@ namespace AgnosticPaymentListener
 
         public void DeleteOldLogs(Int32 keepDayOld, String folderName, String fileNamePrefix)
         {
-            var logFilePrefix = String.Format("{0}*.txt", (!String.IsNullOrWhiteSpace(fileNamePrefix)) ? fileNamePrefix : "LogFile");
+            var logFilePattern = String.Format("{0}*.txt", (!String.IsNullOrWhiteSpace(fileNamePrefix)) ? fileNamePrefix : "LogFile");
             var folder = (!String.IsNullOrWhiteSpace(folderName)) ? folderName : Path.GetTempPath();
 
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                Directory.GetFiles(folder, logFilePrefix, SearchOption.TopDirectoryOnly).ToList().ForEach(logFile =>
+                Directory.GetFiles(folder, logFilePattern, SearchOption.TopDirectoryOnly).ToList().ForEach(logFile =>
                 {
                     try
                     {

@@ -95,17 +95,17 @@ namespace AgnosticPaymentListener
 
             // Setup data to allow big requests/responses
             Service = new ServiceHost(typeof(AgnosticPaymentListenerService), new Uri(ServiceUrl));
-            WebHttpBinding service = new WebHttpBinding();
-            service.HostNameComparisonMode = HostNameComparisonMode.Exact;
-            service.MaxBufferSize = Int32.MaxValue;
-            service.MaxReceivedMessageSize = 2147483647L;
-            service.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
-            service.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
+            WebHttpBinding binding = new WebHttpBinding();
+            binding.HostNameComparisonMode = HostNameComparisonMode.Exact;
+            binding.MaxBufferSize = Int32.MaxValue;
+            binding.MaxReceivedMessageSize = 2147483647L;
+            binding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
+            binding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
             // Endpoint
-            var endpoint = Service.AddServiceEndpoint(typeof(IAgnosticPaymentListenerService), service, ServiceUrl);
-            var bh = new WebHttpBehavior();
-            bh.AutomaticFormatSelectionEnabled = true;
-            endpoint.Behaviors.Add(bh);
+            var endpoint = Service.AddServiceEndpoint(typeof(IAgnosticPaymentListenerService), binding, ServiceUrl);
+            var behavior = new WebHttpBehavior();
+            behavior.AutomaticFormatSelectionEnabled = true;
+            endpoint.Behaviors.Add(behavior);
 
             // Start the AgnosticPaymentListener Service
             Service.Open();
@@ -194,9 +194,9 @@ namespace AgnosticPaymentListener
 
                 Directory.GetFiles(startupFolder, "*.lnk").ToList().ForEach(file =>
                 {
-                    var shortcut = new IWshRuntimeLibrary.WshShell();
-                    var shortCut = shortcut.CreateShortcut(file) as IWshRuntimeLibrary.IWshShortcut;
-                    if ((shortCut != null) && (shortCut.TargetPath == Path.Combine(Listener.Configuration.ExeFolder, Listener.Configuration.ExeProgram)))
+                    var shell = new IWshRuntimeLibrary.WshShell();
+                    var shortcut = shell.CreateShortcut(file) as IWshRuntimeLibrary.IWshShortcut;
+                    if ((shortcut != null) && (shortcut.TargetPath == Path.Combine(Listener.Configuration.ExeFolder, Listener.Configuration.ExeProgram)))
                     {
                         File.Delete(file);
                     }
