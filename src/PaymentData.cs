@@ -75,43 +75,33 @@ namespace AgnosticPaymentListener
         [DataMember(Order = 18)]
         public string ForeignKey { get; set; }
 
-        // Order = 8
         [DataMember(Order = 8)]
         public string DesktopPayment { get; set; }
 
-        // Order = 11
         [DataMember(Order = 11)]
         public string SPSSystem { get; set; }
 
-        // Order = 9
         [DataMember(Order = 9)]
         public string PaymentMethodCategory { get; set; }
 
-        // Order = 6
         [DataMember(Order = 6)]
         public string Amount { get; set; }
 
-        // Order = 10
         [DataMember(Order = 10)]
         public string PaymentTypeCode { get; set; }
 
-        // Order = 1
         [DataMember(Order = 1)]
         public string Operator { get; set; }
 
-        // Order = 2
         [DataMember(Order = 2)]
         public string Date { get; set; }
 
-        // Order = 3
         [DataMember(Order = 3)]
         public string Nbr { get; set; }
 
-        // Order = 4
         [DataMember(Order = 4)]
         public string Receipt { get; set; }
 
-        // Order = 5
         [DataMember(Order = 5)]
         public string Sequence { get; set; }
 
