@@ -122,11 +122,11 @@ namespace AgnosticPaymentListener
             string filePrefix = "log_";
             string filename = filePrefix + sessionID;
             _logger = new Logger(ExeFolder, filename, false) { IsEnabled = enabled };
-            Log.Write(null, "Getting configuration", new object[] { string.Empty });
+            Log.Write(null, "Getting configuration");
             Log.DeleteOldLogs(30, ExeFolder, filePrefix);
 
             enabled = OverrideConfig();
-            Log.Write(null, "Initialized program  --> {0}", new object[] { this });
+            Log.Write(null, "Initialized program  --> {0}", this);
             Log.IsEnabled = enabled;
         }
 

@@ -19,7 +19,6 @@ namespace AgnosticPaymentListener
             TextReader iniFile = null;
             string strLine = null;
             string currentRoot = null;
-            string[] keyPair = null;
 
             iniFilePath = iniPath;
 

@@ -196,7 +196,7 @@ namespace AgnosticPaymentListener
             if (!e.Handled)
             {
                 int number = 0;
-                e.Handled = (!int.TryParse(PortNumber.ToString() + e.Text, out number) || (number > MaxPortNumber));
+                e.Handled = (!int.TryParse(PortNumber + e.Text, out number) || (number > MaxPortNumber));
             }
         }
 

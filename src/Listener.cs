@@ -29,7 +29,7 @@ namespace AgnosticPaymentListener
             // Kill any other instances of this program in the current session
             var exeName = Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetExecutingAssembly().Location);
             var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
-            foreach (var process in System.Diagnostics.Process.GetProcessesByName(exeName).Where(i => (i.Id != currentProcess.Id) && (i.SessionId == System.Diagnostics.Process.GetCurrentProcess().SessionId)))
+            foreach (var process in System.Diagnostics.Process.GetProcessesByName(exeName).Where(i => (i.Id != currentProcess.Id) && (i.SessionId == currentProcess.SessionId)))
             {
                 // Stop that process!
                 process.Kill();

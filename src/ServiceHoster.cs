@@ -98,7 +98,7 @@ namespace AgnosticPaymentListener
             WebHttpBinding binding = new WebHttpBinding();
             binding.HostNameComparisonMode = HostNameComparisonMode.Exact;
             binding.MaxBufferSize = Int32.MaxValue;
-            binding.MaxReceivedMessageSize = 2147483647L;
+            binding.MaxReceivedMessageSize = Int32.MaxValue;
             binding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
             binding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
             // Endpoint
